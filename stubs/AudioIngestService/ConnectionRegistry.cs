@@ -103,9 +103,15 @@ public sealed class ConnectionRegistry(AudioDefaultsInfo audioDefaults, ILogger<
     public async Task ServeAsync(HttpContext http)
     {
         var query = http.Request.Query;
-        if (!http.WebSockets.IsWebSocketRequest || !_tokens.TryGetValue(query["token"].ToString(), out var owner))
+        if (!_tokens.TryGetValue(query["token"].ToString(), out var owner))
         {
             http.Response.StatusCode = StatusCodes.Status401Unauthorized;
+            return;
+        }
+
+        if (!http.WebSockets.IsWebSocketRequest)
+        {
+            http.Response.StatusCode = StatusCodes.Status400BadRequest;
             return;
         }
 

@@ -16,12 +16,15 @@ public interface IModule
 /// Registers the class as a singleton for the interfaces it implements when its module is loaded.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-public sealed class SingletonServiceAttribute(bool isGlobal) : Attribute
+public sealed class SingletonServiceAttribute : Attribute
 {
     /// <summary>
-    /// Gets whether the service is shared beyond its module.
+    /// Initializes the attribute; the stand-in loads every module into the host's one container,
+    /// so whether the service is shared beyond its module changes nothing here.
     /// </summary>
-    public bool IsGlobal { get; } = isGlobal;
+    public SingletonServiceAttribute(bool isGlobal)
+    {
+    }
 }
 
 /// <summary>
