@@ -32,18 +32,18 @@ public class AudioIngestController : ApiController
     /// <summary>
     /// Creates a new instance of AudioIngestController.
     /// </summary>
-    /// <param name="audioIngestServiceServiceDiscovery">AudioIngest service discovery</param>
+    /// <param name="audioIngestServiceDiscovery">AudioIngest service discovery</param>
     /// <param name="logger">Logger instance</param>
     /// <param name="requestData">Centralized caller information</param>
     public AudioIngestController(
-        IDiscoverableService<IAudioIngestService> audioIngestServiceServiceDiscovery,
+        IDiscoverableService<IAudioIngestService> audioIngestServiceDiscovery,
         ILogger<AudioIngestController> logger,
         IRequestData requestData)
         : base(logger)
     {
         // The constructor only stores its dependencies and does no lookup, so creating the
         // controller never fails because the service is unavailable.
-        _audioIngestServiceDiscovery = audioIngestServiceServiceDiscovery;
+        _audioIngestServiceDiscovery = audioIngestServiceDiscovery;
         _requestData = requestData;
     }
 
